@@ -1,21 +1,12 @@
 using System;
 using System.Collections.Generic;
-using Lornevia.FrameworkFacilities.AbstractClasses;
-using Lornevia.Framework.Parameter.Info;
 using Lornevia.Framework.Parameter.Interfaces;
 using Lornevia.Framework.Parameter.Interop;
-using Lornevia.Twincat.Interfaces.ADC;
-using Lornevia.Twincat.Interfaces.PDO;
-using Lornevia.FrameworkFacilities.AbstractClasses.ErrorInfo;
 using Lornevia.Framework.Base.MessageLog;
 using Lornevia.Framework.Parameter.Provider;
-using Lornevia.Framework.Parameter.Provider.Interfaces;
-using Lornevia.CommonAndInterfaces.Enums;
 using Lornevia.Framework.Base;
 using Lornevia.CommonAndInterfaces.Interop.EKDefinitions;
-using Lornevia.FrameworkFacilities.AbstractClasses.AcquireServices;
 using Lornevia.CommonAndInterfaces.Interop;
-using Lornevia.Framework.Base.Facilities;
 using Lornevia.FormsAndControls.CommonWpfControls.FormBase;
 
 namespace Lornevia.EquipmentManagement

@@ -85,4 +85,100 @@ namespace Lornevia.EquipmentManagement
             this.defaultValue = Convert.ToDouble(ParameterNode.Attributes["defaultValue"].InnerText);
         }
     }
+
+    public class SensorValue : ParmeterValueDoubleBase
+    {
+        public SensorValue(XmlNode ParameterNode)
+        {
+            SetParmeterValues(ParameterNode);
+        }
+    }
+
+    public class Quality : ParmeterValueIntBase
+    {
+        public Quality(XmlNode ParameterNode)
+        {
+            SetParmeterValues(ParameterNode);
+        }
+    }
+
+    public class Interference : ParmeterValueIntBase
+    {
+        public Interference(XmlNode ParameterNode)
+        {
+            SetParmeterValues(ParameterNode);
+        }
+    }
+
+    public class SignalLevel : ParmeterValueDoubleBase
+    {
+        public SignalLevel(XmlNode ParameterNode)
+        {
+            SetParmeterValues(ParameterNode);
+        }
+    }
+
+    public class NoiseLevel : ParmeterValueDoubleBase
+    {
+        public NoiseLevel(XmlNode ParameterNode)
+        {
+            SetParmeterValues(ParameterNode);
+        }
+    }
+
+    public class Gain : ParmeterValueIntBase
+    {
+        public Gain(XmlNode ParameterNode)
+        {
+            SetParmeterValues(ParameterNode);
+        }
+    }
+
+    public class Cable : ParmeterValueIntBase
+    {
+        public Cable(XmlNode ParameterNode)
+        {
+            SetParmeterValues(ParameterNode);
+        }
+    }
+
+    public class Error : ParmeterValueIntBase
+    {
+        public Error(XmlNode ParameterNode)
+        {
+            SetParmeterValues(ParameterNode);
+        }
+    }
+
+    public class Offset : ParmeterValueDoubleBase
+    {
+        public Offset(XmlNode ParameterNode)
+        {
+            SetParmeterValues(ParameterNode);
+        }
+    }
+
+    public class Channel : ParmeterValueIntBase
+    {
+        public Channel(XmlNode ParameterNode)
+        {
+            SetParmeterValues(ParameterNode);
+        }
+    }
+
+    public class RateValue : ParmeterValueDoubleBase
+    {
+        public RateValue(XmlNode ParameterNode)
+        {
+            SetParmeterValues(ParameterNode);
+        }
+    }
+
+    public class StateTimeMinutes : ParmeterValueIntBase
+    {
+        public StateTimeMinutes(XmlNode ParameterNode)
+        {
+            SetParmeterValues(ParameterNode);
+        }
+    }
 }

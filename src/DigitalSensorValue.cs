@@ -1,17 +1,9 @@
 using System;
-using Lornevia.FrameworkFacilities.AbstractClasses;
-using Lornevia.Framework.Parameter.Info;
 using Lornevia.Framework.Parameter.Interfaces;
 
-using Lornevia.Twincat.Interfaces.ADC;
-using Lornevia.Twincat.Interfaces.PDO;
-using Lornevia.FrameworkFacilities.AbstractClasses.ErrorInfo;
 using Lornevia.Framework.Base.MessageLog;
 using Lornevia.Framework.Parameter.Provider;
-using Lornevia.Framework.Parameter.Provider.Interfaces;
-using Lornevia.CommonAndInterfaces.Enums;
 using Lornevia.Framework.Base;
-using Lornevia.FrameworkFacilities.AbstractClasses.AcquireServices;
 using Lornevia.Framework.Parameter.Interop;
 using Lornevia.CommonAndInterfaces.Interop;
 using Lornevia.CommonAndInterfaces.Interop.EKDefinitions;

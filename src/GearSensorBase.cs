@@ -4,6 +4,7 @@ using Lornevia.Framework.Base;
 using Lornevia.Framework.Parameter.User;
 using Lornevia.CommonAndInterfaces.Interop;
 using Lornevia.Framework.Base.Interfaces;
+using MessageLog = Lornevia.Framework.Base.MessageLog;
 
 namespace Lornevia.EquipmentManagement
 {

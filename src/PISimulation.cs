@@ -49,7 +49,6 @@ namespace Lornevia.EquipmentManagement
             if (terminateThread != null)
             {
                 this.terminateThread.Close();
-                this.workerThread.Abort();
                 this.terminateThread = null;
             }
         }

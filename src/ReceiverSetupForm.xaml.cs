@@ -1,14 +1,8 @@
 using System.Windows.Controls;
 using System.Windows;
-using Lornevia.Framework.Base.Forms.AbstractForm;
-using Lornevia.Framework.Base.ItemsAndParameters;
 using Lornevia.CommonAndInterfaces.ManagedInterfaces;
-using Lornevia.FormsAndControls.CommonWpfForms.FormBase;
 using Lornevia.FormsAndControls.CommonWpfControls.FormBase;
-using Lornevia.Framework.Base.Plugins.AgentsAndInterfaces;
 using Lornevia.CommonAndInterfaces.TopsideApiInterfaces;
-using Lornevia.FormsAndControls.CommonWpfControls.CustomWindows;
-using Lornevia.CommonAndInterfaces.NotyfySensorLib;
 
 namespace Lornevia.EquipmentManagement
 {

@@ -11,7 +11,6 @@ namespace Lornevia.EquipmentManagement
     using Lornevia.CommonAndInterfaces.Utility;
     using Lornevia.CommonAndInterfaces.Utility.Parameter.User;
     using Lornevia.FormsAndControls.CommonWpfControls.FormBase;
-    using Lornevia.FormsAndControls.CommonWpfControls.Interfaces;
     using Lornevia.Framework.Parameter.Interfaces;
     using Lornevia.Framework.Parameter.User;
 

@@ -7,7 +7,6 @@
  * and readable texts, matched by index. Setters read other state only at the moment they run, so
  * the order in which properties are set decides what is shown.
  */
-using CommonTexts;
 using Lornevia.CommonAndInterfaces.Interop.GlobalDisplay;
 using Lornevia.CommonAndInterfaces.ManagedInterfaces;
 using Lornevia.CommonAndInterfaces.Utility;

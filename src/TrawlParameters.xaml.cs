@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Lornevia.CommonAndInterfaces.MenuUtilities;
 using Lornevia.CommonAndInterfaces.ManagedInterfaces;
 using Lornevia.FormsAndControls.CommonWpfControls.FormBase;
 
