@@ -1,18 +1,23 @@
 /*
  * The component the host creates. It reads the sensor library when it loads its configuration,
  * turns the PI receiver's telegrams into sensors and sensor values, and re-raises their
- * SensorValuesChanged.
+ * SensorValuesChanged. It serves the parameters the forms use: the sensor state with its alarm
+ * limits, calibration, the NMEA output filter, the receiver settings and the trawl parameters.
  */
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
+using System.Threading.Tasks;
 using System.Xml;
 using Lornevia.CommonAndInterfaces.Interop.EKDefinitions;
+using Lornevia.CommonAndInterfaces.ManagedInterfaces;
 using Lornevia.CommonAndInterfaces.TopsideApiDataTypes.FishingGear;
 using Lornevia.Framework.Base.Interfaces;
 using Lornevia.Framework.Base.MessageLog;
+using Lornevia.Framework.Interop.Parameter;
 using Lornevia.Framework.Parameter.Provider;
 
 namespace Lornevia.EquipmentManagement
@@ -29,9 +34,20 @@ namespace Lornevia.EquipmentManagement
         /// </summary>
         public bool ignoreNMEATlg;
 
+        private const int NmeaFilterData = 1;
+        private const int NmeaFilterDefinition = 2;
+
         private StringParameter fishingGearType = new StringParameter();
+        private StringParameter sensorStateXML = new StringParameter();
+        private StringParameter sensorStateModification = new StringParameter();
+        private IntParameter calibrationInitiate = new IntParameter();
+        private IntParameter nmeaFilterOutput = new IntParameter();
 
         private ILibraryData iLibraryData;
+        private Dictionary<string, string> librarySensorTypesKeys = new Dictionary<string, string>();   // by sensor key
+        private Dictionary<string, AlarmSettings> alarmSettingsDictionary = new Dictionary<string, AlarmSettings>();   // by sensor key
+        private PISimulation piSimulation;
+        private TopBarRegistrator topBarRegistrator;
 
         public FishingGearMgr()
         {
@@ -40,6 +56,44 @@ namespace Lornevia.EquipmentManagement
             ComponentId = 0;
 
             Add(fishingGearType.Initialize(EKText.FishingGearTypeString, "Fishing Gear Type", "Bottom"));   // Bottom or Pelagic
+            Add(sensorStateXML.Initialize(EKText.SensorStateXMLString, "Sensors and their alarm limits", "<Object />"));
+            Add(sensorStateModification.Initialize(EKText.SensorStateModificationString, "Sensor State Modification", ""));
+            Add(calibrationInitiate.Initialize(EKText.CalibrationInitiateString, "Calibration Initiate", 0));
+            Add(nmeaFilterOutput.Initialize(EKText.NMEAFilterOutputString, "NMEA Filter Output", 0));
+
+            // Receiver settings, held for the receiver
+            Add(new StringParameter().Initialize(EKText.InterferenceFilterString, "Interference Filter", "Off"));
+            Add(new IntParameter().Initialize(EKText.InterferenceFilterLevelString, "Interference Filter Level", 1, 1, 5, 1));
+            Add(new StringParameter().Initialize(EKText.AnalogFilterString, "Analog Filter", "Off"));
+            Add(new StringParameter().Initialize(EKText.DigitalFilterString, "Digital Filter", "Off"));
+            Add(new StringParameter().Initialize(EKText.AGCString, "AGC", "On"));
+            Add(new StringParameter().Initialize(EKText.ManualGainString, "Manual Gain", "Off"));
+            Add(new StringParameter().Initialize(EKText.MultiPathFilterString, "Multi Path Filter", "Off"));
+            Add(new StringParameter().Initialize(EKText.WaterTypeString, "Water Type", "Salt"));
+            Add(new IntParameter().Initialize(EKText.ReceiverDetectionThresholdString, "Receiver Detection Threshold", 5, 1, 10, 5));
+            Add(new IntParameter().Initialize(EKText.MaxVesselSpeedString, "Max Vessel Speed", 10, 1, 30, 10));
+            Add(new BoolParameter().Initialize(EKText.SensorNumber4TimeResetString, "Sensor Number 4 Time Reset", false));
+
+            // Trawl parameters
+            Add(new DoubleParameter().Initialize("ManualTrawlOpening", "Manual Trawl Opening", 20, 0, 100, 20));
+            Add(new BoolParameter().Initialize("TrawlOpeningManual", "Trawl Opening Manual", false));
+            Add(new DoubleParameter().Initialize("ManualDistance2Trawl", "Manual Distance to Trawl", 500, 0, 5000, 500));
+            Add(new BoolParameter().Initialize("Distance2TrawlManual", "Distance to Trawl Manual", false));
+
+            ParameterChanged += ParameterChangeEvent;
+            piSimulation = new PISimulation(this);
+        }
+
+        /// <summary>
+        /// Where NMEA sentences go: the receiver's own texts as NMEAFilterOutput lets them, and the
+        /// definitions that calibration makes. Handed in by the host; without one nothing is written.
+        /// </summary>
+        public TextWriter NmeaOutput { get; set; }
+
+        public PISimulationType SimulationLevel
+        {
+            get { return piSimulation.SimulationLevel; }
+            set { piSimulation.SimulationLevel = value; }
         }
 
         public event EventHandler<SensorValuesChangedArgs> SensorValuesChanged;
@@ -76,6 +130,28 @@ namespace Lornevia.EquipmentManagement
             return base.OnLoadConfiguration();
         }
 
+        protected override bool OnAcquireServices()
+        {
+            IWindowManager windowManager = Integrator.GetService(typeof(IWindowManager)) as IWindowManager;
+            if (windowManager != null)
+            {
+                topBarRegistrator = new TopBarRegistrator(windowManager);
+            }
+
+            return base.OnAcquireServices();
+        }
+
+        protected override bool OnStop()
+        {
+            piSimulation.Dispose();
+            if (topBarRegistrator != null)
+            {
+                topBarRegistrator.UnRegister();
+            }
+
+            return base.OnStop();
+        }
+
         protected override IEnumerable GetChildren()
         {
             return sensorDictionarySorted.Values;
@@ -100,6 +176,7 @@ namespace Lornevia.EquipmentManagement
             {
                 if (datagram.Length == 17)
                 {
+                    writeNmea(datagram[16], NmeaFilterData);
                     string sensorValueKey = Convert.ToInt32(datagram[4]).ToString("D2") + Convert.ToString(datagram[5]) + "_" + Convert.ToString(datagram[2]);
                     Sensor sensor = getConnectionSensor(sensorValueKey);
                     if (sensor != null)
@@ -113,6 +190,7 @@ namespace Lornevia.EquipmentManagement
                 }
                 else if (datagram.Length == 33 || datagram.Length == 21)
                 {
+                    writeNmea(datagram[datagram.Length - 1], NmeaFilterDefinition);
                     newMakeSensor(datagram, null, sourceId);
                 }
                 else
@@ -184,6 +262,7 @@ namespace Lornevia.EquipmentManagement
                 }
 
                 ignoreNMEATlg = false;
+                publishSensorState();
             }
         }
 
@@ -245,6 +324,13 @@ namespace Lornevia.EquipmentManagement
             sensor.CreateSensorValues(sensorDatagram, "");
             sensor.SensorValuesChanged += SensorOnSensorValuesChanged;
             sensorDictionarySorted.Add(sensorKey, sensor);
+            librarySensorTypesKeys[sensorKey] = libraryKey;
+            alarmSettingsDictionary[sensorKey] = alarmSettings;
+
+            if (topBarRegistrator != null)
+            {
+                topBarRegistrator.Register(sensor.sensorName.Value, sensorDictionarySorted);
+            }
         }
 
         private void removeSensor(Sensor sensor)
@@ -252,6 +338,157 @@ namespace Lornevia.EquipmentManagement
             sensor.SensorValuesChanged -= SensorOnSensorValuesChanged;
             sensor.ReleaseAllParameters();
             sensorDictionarySorted.Remove(sensor.SensorKey);
+            librarySensorTypesKeys.Remove(sensor.SensorKey);
+            alarmSettingsDictionary.Remove(sensor.SensorKey);
+        }
+
+        /// <summary>
+        /// Publishes SensorStateXML: one Sensor element per sensor with one SensorValue element per
+        /// value, in the form AlarmLimitForm reads and writes back.
+        /// </summary>
+        private void publishSensorState()
+        {
+            XmlDocument xmlDoc = new XmlDocument();
+            XmlElement objectElement = xmlDoc.CreateElement("Object");
+            xmlDoc.AppendChild(objectElement);
+            foreach (Sensor sensor in sensorDictionarySorted.Values)
+            {
+                ISensorLibraryData sensorLibraryData = iLibraryData.librarySensorDictionary[librarySensorTypesKeys[sensor.SensorKey]];
+                AlarmSettings alarmSettings = alarmSettingsDictionary[sensor.SensorKey];
+                XmlElement sensorElement = xmlDoc.CreateElement("Sensor");
+                sensorElement.SetAttribute("LabelId", sensor.sensorNumber.Value.ToString());
+                sensorElement.SetAttribute("SensorName", sensor.sensorName.Value);
+                foreach (SensorValueBase sensorValue in sensor.sensorValueDictionarySorted.Values)
+                {
+                    int index = sensorValue.measurementNo.Value - 1;
+                    XmlElement valueElement = xmlDoc.CreateElement(EKText.SensorValueString);
+                    valueElement.SetAttribute(EKText.SensorValueNameString, sensorValue.sensorValueName.Value);
+                    valueElement.SetAttribute(EKText.SensorValueNameUserString, sensorValue.sensorValueNameUser.Value);
+                    valueElement.SetAttribute(EKText.MaxRangeString, sensorLibraryData.MaxRange[index]);
+                    valueElement.SetAttribute(EKText.MeasurementTypeString, sensorValue.measurementType.Value);
+                    valueElement.SetAttribute(EKText.SensorGroupTypeString, sensorValue.sensorGroupType.Value);
+                    valueElement.SetAttribute(EKText.MeasurementUnitString, sensorLibraryData.MeasurementUnit[index]);
+                    valueElement.SetAttribute(EKText.AlarmLimitHiString, alarmSettings.AlarmLimitHi[index].ToString(CultureInfo.InvariantCulture));
+                    valueElement.SetAttribute(EKText.AlarmLimitLoString, alarmSettings.AlarmLimitLo[index].ToString(CultureInfo.InvariantCulture));
+                    valueElement.SetAttribute(EKText.AlarmMessageString, alarmSettings.AlarmMessage[index].ToString());
+                    valueElement.SetAttribute(EKText.AlarmAudioString, alarmSettings.AlarmAudio[index].ToString());
+                    sensorElement.AppendChild(valueElement);
+                }
+
+                objectElement.AppendChild(sensorElement);
+            }
+
+            sensorStateXML.Value = xmlDoc.OuterXml;
+        }
+
+        /// <summary>
+        /// Reads the alarm limits of a client's SensorStateXML into each sensor's AlarmSettings, by
+        /// value index, and hands them to the sensor's values.
+        /// </summary>
+        private void readAlarmSettings(string sensorStateXml)
+        {
+            try
+            {
+                XmlDocument xmlDoc = new XmlDocument();
+                xmlDoc.LoadXml(sensorStateXml);
+                lock (sensorDictionarySorted.Values)
+                {
+                    foreach (XmlNode sensorNode in xmlDoc.DocumentElement.SelectNodes("Sensor"))
+                    {
+                        int sensorNo = Convert.ToInt32(sensorNode.Attributes["LabelId"].InnerText);
+                        foreach (Sensor sensor in sensorDictionarySorted.Values)
+                        {
+                            if (sensor.sensorNumber.Value == sensorNo)
+                            {
+                                readAlarmSettings(sensor, sensorNode.SelectNodes(EKText.SensorValueString));
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                MsgLog.LogExMessage("FishingGearManager: SensorStateXML not read", e, MessageType.Error, true);
+            }
+        }
+
+        private void readAlarmSettings(Sensor sensor, XmlNodeList valueNodes)
+        {
+            AlarmSettings alarmSettings = alarmSettingsDictionary[sensor.SensorKey];
+            int position = 0;
+            foreach (SensorValueBase sensorValue in sensor.sensorValueDictionarySorted.Values)
+            {
+                XmlNode valueNode = valueNodes[position++];
+                if (valueNode == null)
+                {
+                    break;
+                }
+
+                int index = sensorValue.measurementNo.Value - 1;
+                alarmSettings.AlarmLimitHi[index] = Convert.ToDouble(valueNode.Attributes[EKText.AlarmLimitHiString].InnerText, CultureInfo.InvariantCulture);
+                alarmSettings.AlarmLimitLo[index] = Convert.ToDouble(valueNode.Attributes[EKText.AlarmLimitLoString].InnerText, CultureInfo.InvariantCulture);
+                alarmSettings.AlarmMessage[index] = Convert.ToInt32(valueNode.Attributes[EKText.AlarmMessageString].InnerText);
+                alarmSettings.AlarmAudio[index] = Convert.ToInt32(valueNode.Attributes[EKText.AlarmAudioString].InnerText);
+                sensorValue.SetAlarmNew(alarmSettings);
+            }
+        }
+
+        /// <summary>
+        /// Sets each calibratable value's offset so that its current reading becomes zero, writes the
+        /// new definition of each sensor whose offsets changed, then sets CalibrationInitiate back to 0.
+        /// </summary>
+        private void calibrate()
+        {
+            try
+            {
+                lock (sensorDictionarySorted.Values)
+                {
+                    foreach (Sensor sensor in sensorDictionarySorted.Values)
+                    {
+                        ISensorLibraryData sensorLibraryData = iLibraryData.librarySensorDictionary[librarySensorTypesKeys[sensor.SensorKey]];
+                        bool offsetsChanged = false;
+                        foreach (SensorValueBase sensorValue in sensor.sensorValueDictionarySorted.Values)
+                        {
+                            if (sensorLibraryData.Calibration[sensorValue.measurementNo.Value - 1] != 0 && sensorValue.sensorValue.Value != 0)
+                            {
+                                sensorValue.offset.Value = sensorValue.offset.Value - sensorValue.sensorValue.Value;
+                                offsetsChanged = true;
+                            }
+                        }
+
+                        if (offsetsChanged && NmeaOutput != null)
+                        {
+                            NmeaOutput.WriteLine(sensor.CalculateNewDefinitionNMEA());
+                        }
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                MsgLog.LogExMessage("FishingGearManager: calibration failed", e, MessageType.Error, true);
+            }
+
+            calibrationInitiate.Value = 0;
+        }
+
+        private void writeNmea(object nmeaText, int nmeaFilter)
+        {
+            if (NmeaOutput != null && nmeaText != null && (nmeaFilterOutput.Value & nmeaFilter) == nmeaFilter)
+            {
+                NmeaOutput.WriteLine(nmeaText);
+            }
+        }
+
+        private void ParameterChangeEvent(object sender, ParameterChangedEventArgs args)
+        {
+            if (args.Name == EKText.SensorStateXMLString && sensorStateModification.Value == EKText.AlarmModificationString)
+            {
+                readAlarmSettings((string)args.Value);
+            }
+            else if (args.Name == EKText.CalibrationInitiateString && (int)args.Value == 1)
+            {
+                Task.Run(new Action(calibrate));   // the calibration form waits for CalibrationInitiate to return to 0
+            }
         }
 
         private void SensorOnSensorValuesChanged(object sender, SensorValuesChangedArgs args)
