@@ -45,7 +45,7 @@ namespace Lornevia.MenuManagement
         string ItemName { get; }
     }
 
-    /// <summary>A value shown in the host's top bar, read from ItemPath.</summary>
+    /// <summary>A value shown in the host's top bar.</summary>
     public class TopValueItem : IMenuItemNode
     {
         public enum ValueType
@@ -61,13 +61,10 @@ namespace Lornevia.MenuManagement
         public TopValueItem(string itemName, string itemPath, ValueType valueType, UnitType unitType, bool isVisible)
         {
             ItemName = itemName;
-            ItemPath = itemPath;
             IsVisible = isVisible;
         }
 
         public string ItemName { get; private set; }
-
-        public string ItemPath { get; private set; }
 
         public bool IsVisible { get; set; }
     }

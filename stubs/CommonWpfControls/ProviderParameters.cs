@@ -35,8 +35,6 @@ namespace Lornevia.Framework.Parameter.Provider
 
         public string Name { get; private set; }
 
-        public string Description { get; private set; }
-
         public ulong Time { get; protected set; }
 
         public abstract object ObjectValue { get; }
@@ -68,10 +66,9 @@ namespace Lornevia.Framework.Parameter.Provider
 
         protected abstract void SetObjectValue(object value);
 
-        protected void Init(string name, string description)
+        protected void Init(string name)
         {
             Name = name;
-            Description = description;
         }
 
         protected void Publish(ulong time)
@@ -118,24 +115,31 @@ namespace Lornevia.Framework.Parameter.Provider
 
         protected Parameter<T> Init(string name, string description, T value)
         {
-            Init(name, description);
+            Init(name);
             this.value = value;
             return this;
         }
     }
 
-    public class IntParameter : Parameter<int>
+    /// <summary>A parameter whose value may be given a range; without one it spans its type.</summary>
+    public class RangeParameter<T> : Parameter<T>
     {
-        public int MinValue { get; private set; } = int.MinValue;
+        protected RangeParameter(T minValue, T maxValue)
+        {
+            MinValue = minValue;
+            MaxValue = maxValue;
+        }
 
-        public int MaxValue { get; private set; } = int.MaxValue;
+        public T MinValue { get; private set; }
 
-        public ParameterBase Initialize(string name, string description, int value)
+        public T MaxValue { get; private set; }
+
+        public ParameterBase Initialize(string name, string description, T value)
         {
             return Init(name, description, value);
         }
 
-        public ParameterBase Initialize(string name, string description, int initialValue, int minimumValue, int maximumValue, int defaultValue)
+        public ParameterBase Initialize(string name, string description, T initialValue, T minimumValue, T maximumValue, T defaultValue)
         {
             MinValue = minimumValue;
             MaxValue = maximumValue;
@@ -143,6 +147,14 @@ namespace Lornevia.Framework.Parameter.Provider
             SetAttribute("Maximum", maximumValue);
             SetAttribute("Default", defaultValue);
             return Init(name, description, initialValue);
+        }
+    }
+
+    public class IntParameter : RangeParameter<int>
+    {
+        public IntParameter()
+            : base(int.MinValue, int.MaxValue)
+        {
         }
 
         public static implicit operator int(IntParameter parameter)
@@ -151,25 +163,11 @@ namespace Lornevia.Framework.Parameter.Provider
         }
     }
 
-    public class DoubleParameter : Parameter<double>
+    public class DoubleParameter : RangeParameter<double>
     {
-        public double MinValue { get; private set; } = double.MinValue;
-
-        public double MaxValue { get; private set; } = double.MaxValue;
-
-        public ParameterBase Initialize(string name, string description, double value)
+        public DoubleParameter()
+            : base(double.MinValue, double.MaxValue)
         {
-            return Init(name, description, value);
-        }
-
-        public ParameterBase Initialize(string name, string description, double initialValue, double minimumValue, double maximumValue, double defaultValue)
-        {
-            MinValue = minimumValue;
-            MaxValue = maximumValue;
-            SetAttribute("Minimum", minimumValue);
-            SetAttribute("Maximum", maximumValue);
-            SetAttribute("Default", defaultValue);
-            return Init(name, description, initialValue);
         }
 
         public static implicit operator double(DoubleParameter parameter)
@@ -221,7 +219,7 @@ namespace Lornevia.Framework.Parameter.Provider
 
         public ParameterBase Initialize(string name, string description, T[] values)
         {
-            Init(name, description);
+            Init(name);
             foreach (T value in values)
             {
                 elements.Enqueue(value);
