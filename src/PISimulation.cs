@@ -41,12 +41,14 @@ namespace Lornevia.EquipmentManagement
 
         public void Dispose()
         {
-            this.terminateThread.Set();
+            if (terminateThread != null)
+                this.terminateThread.Set();
             if (this.workerThread.ThreadState != System.Threading.ThreadState.Unstarted)
             {
                 this.workerThread.Join(1000);
             }
-            if (terminateThread != null)
+            // A worker still busy keeps the event: it ends at its next wait
+            if (terminateThread != null && !this.workerThread.IsAlive)
             {
                 this.terminateThread.Close();
                 this.terminateThread = null;
@@ -75,7 +77,17 @@ namespace Lornevia.EquipmentManagement
                 {
                     count = 0;
                     if (!this.workerThread.IsAlive)
+                    {
+                        if (this.workerThread.ThreadState != System.Threading.ThreadState.Unstarted || terminateThread == null)
+                        {
+                            // a terminated worker can not start again: a new one with a new event
+                            terminateThread = new AutoResetEvent(false);
+                            workerThread = new Thread(new ThreadStart(BackgroundWorkerThread));
+                            workerThread.Name = "BackgroundWorkerThread";
+                            workerThread.Priority = ThreadPriority.BelowNormal;
+                        }
                         this.workerThread.Start();
+                    }
                 }
                 else
                 {
@@ -88,10 +100,12 @@ namespace Lornevia.EquipmentManagement
 
         public void TerminateSimulationThread()
         {
-            terminateThread.Set();
-
-            this.workerThread.Join(1);
             if (terminateThread != null)
+                terminateThread.Set();
+
+            if (this.workerThread.ThreadState != System.Threading.ThreadState.Unstarted)
+                this.workerThread.Join(1);
+            if (terminateThread != null && !this.workerThread.IsAlive)
             {
                 this.terminateThread.Close();
                 this.terminateThread = null;

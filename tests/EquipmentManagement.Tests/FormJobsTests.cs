@@ -150,5 +150,31 @@ namespace Lornevia.EquipmentManagement.Tests
             Assert.True(changed.Wait(6000));
             Assert.NotEqual(0, ValueOf("011_D1").sensorValue.Value);
         }
+
+        [Fact]
+        public void SimulationTerminatedWhileBusyEndsAndStartsAgain()
+        {
+            Receive(Definition(1, new[] { "D1" }, new[] { 3 }));
+            PISimulation simulation = new PISimulation(Manager);
+            ManualResetEventSlim busy = new ManualResetEventSlim();
+            ManualResetEventSlim release = new ManualResetEventSlim();
+            Manager.SensorValuesChanged += (sender, args) =>
+            {
+                busy.Set();
+                release.Wait();
+            };
+            simulation.SimulationLevel = PISimulationType.Vertical_Geometry1;
+            Assert.True(busy.Wait(6000));
+
+            simulation.TerminateSimulationThread();
+            simulation.TerminateSimulationThread();
+            release.Set();
+            simulation.Dispose();
+            busy.Reset();
+            simulation.SimulationLevel = PISimulationType.Vertical_Geometry1;
+
+            Assert.True(busy.Wait(6000));
+            simulation.Dispose();
+        }
     }
 }
