@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Lornevia.Framework.Parameter.Interfaces;
 using Lornevia.Framework.Parameter.Interop;
 using Lornevia.Framework.Base.MessageLog;
@@ -188,7 +189,7 @@ namespace Lornevia.EquipmentManagement
         {
 
             string sensorName = iLibraryData.librarySensorDictionary[sensorTypesKey].SensorValueName[index];
-            double maximumRangeTemp   = Convert.ToDouble(iLibraryData.librarySensorDictionary[sensorTypesKey].MaxRange[index]);
+            double maximumRangeTemp   = Convert.ToDouble(iLibraryData.librarySensorDictionary[sensorTypesKey].MaxRange[index], CultureInfo.InvariantCulture);
             string unitTemp = iLibraryData.librarySensorDictionary[sensorTypesKey].MeasurementUnit[index];
 
             Add(rateValue.Initialize(EKText.RateValueString,

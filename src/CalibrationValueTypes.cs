@@ -5,6 +5,7 @@
 namespace Lornevia.EquipmentManagement
 {
     using System;
+    using System.Globalization;
     using System.Xml;
 
     using Lornevia.CommonAndInterfaces.Interop.EKDefinitions;
@@ -79,10 +80,10 @@ namespace Lornevia.EquipmentManagement
 
         protected void SetParmeterValues(XmlNode ParameterNode)
         {
-            this.initialValue = Convert.ToDouble(ParameterNode.Attributes["initialValue"].InnerText);
-            this.minimumValue = Convert.ToDouble(ParameterNode.Attributes["minimumValue"].InnerText);
-            this.maximumValue = Convert.ToDouble(ParameterNode.Attributes["maximumValue"].InnerText);
-            this.defaultValue = Convert.ToDouble(ParameterNode.Attributes["defaultValue"].InnerText);
+            this.initialValue = Convert.ToDouble(ParameterNode.Attributes["initialValue"].InnerText, CultureInfo.InvariantCulture);
+            this.minimumValue = Convert.ToDouble(ParameterNode.Attributes["minimumValue"].InnerText, CultureInfo.InvariantCulture);
+            this.maximumValue = Convert.ToDouble(ParameterNode.Attributes["maximumValue"].InnerText, CultureInfo.InvariantCulture);
+            this.defaultValue = Convert.ToDouble(ParameterNode.Attributes["defaultValue"].InnerText, CultureInfo.InvariantCulture);
         }
     }
 

@@ -97,7 +97,7 @@ namespace Lornevia.EquipmentManagement
 		protected string getSensorKey(string[] sensorTypes)
         {
             StringBuilder returnValue = new StringBuilder();
-            for(int i = 0; sensorTypes[i] != null; i++)
+            for(int i = 0; i < sensorTypes.Length && sensorTypes[i] != null; i++)
             {
                 string ikey = SensorNo.ToString("D2") + (i+1).ToString() + "_" + sensorTypes[i] + ",";
                 returnValue.Append(ikey);

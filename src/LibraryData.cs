@@ -391,7 +391,7 @@ namespace Lornevia.EquipmentManagement
             {
                 try
                 {
-                    alarmLimitHi[i] = System.Convert.ToDouble(sensorValueElement.Attributes[EKText.AlarmLimitHiString].InnerText);
+                    alarmLimitHi[i] = System.Convert.ToDouble(sensorValueElement.Attributes[EKText.AlarmLimitHiString].InnerText, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 catch
                 {
@@ -402,7 +402,7 @@ namespace Lornevia.EquipmentManagement
             {
                 try
                 {
-                    alarmLimitLo[i] = System.Convert.ToDouble(sensorValueElement.Attributes[EKText.AlarmLimitLoString].InnerText);
+                    alarmLimitLo[i] = System.Convert.ToDouble(sensorValueElement.Attributes[EKText.AlarmLimitLoString].InnerText, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 catch
                 {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Lornevia.CommonAndInterfaces.Interop.EKDefinitions;
 using Lornevia.Framework.Base.MessageLog;
 using Lornevia.Framework.Parameter.Provider;
@@ -214,7 +215,7 @@ namespace Lornevia.EquipmentManagement
                 tempSensorGroupType = iSensorLibraryData.SensorGroupType[index];
                 tempMeasurementType = iSensorLibraryData.MeasurementType[index];
                 tempMeasurementNo = iSensorLibraryData.MeasurementNumber[index];
-                tempMaxRange = Convert.ToDouble(iSensorLibraryData.MaxRange[index]);
+                tempMaxRange = Convert.ToDouble(iSensorLibraryData.MaxRange[index], CultureInfo.InvariantCulture);
             }
 
             if (installationSide == "")

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using Lornevia.CommonAndInterfaces.TopsideApiDataTypes.FishingGear;
@@ -21,6 +23,29 @@ namespace Lornevia.EquipmentManagement.Tests
                 new[] { "B1", "C1", "D1", "D1T1", "H1D1", "H1D1*HD1", "L1", "S1D1", "S1D1*V1", "T1" },
                 new SortedSet<string>(iLibraryData.librarySensorDictionary.Keys, System.StringComparer.Ordinal));
             Assert.Equal(22, iLibraryData.quality.maximumValue);
+        }
+
+        [Fact]
+        public void LibraryNumbersWithADecimalPointReadTheSameInACommaCulture()
+        {
+            XmlDocument xmlDoc = new XmlDocument();
+            xmlDoc.Load(Path.Combine(Path.GetDirectoryName(typeof(FishingGearMgr).Assembly.Location), "SensorLib.xml"));
+            xmlDoc.SelectSingleNode("SensorDefinition/Data/Offset").Attributes["maximumValue"].Value = "2.5";
+            Manager.getLibraryDataInterface().librarySensorDictionary["D1"].MaxRange[0] = "1000.5";
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                ILibraryData iLibraryData = new LibraryData(xmlDoc);
+                Receive(Definition(1, new[] { "D1" }, new[] { 3 }));
+
+                Assert.Equal(2.5, iLibraryData.offset.maximumValue);
+                Assert.Equal(1000.5, Read("011_D1/MaximumRange"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -147,6 +172,21 @@ namespace Lornevia.EquipmentManagement.Tests
             Assert.Equal(50, ValueOf("041_D1").sensorValue.Value);
             Assert.Equal(7, ValueOf("042_T1").sensorValue.Value);
             Assert.Equal(22, ValueOf("042_T1").quality.Value);
+        }
+
+        [Fact]
+        public void GearSensorWithEveryLibrarySlotFilledTakesItsValues()
+        {
+            string[] types = { "D1", "T1", "L1", "H1", "S1", "C1" };
+            Manager.getLibraryDataInterface().librarySensorDictionary["D1T1L1H1S1C1"] = new SensorLibraryData(
+                null, "Six Values", "LabelID", types, types, "None", Array.ConvertAll(types, type => "Analog"), Array.ConvertAll(types, type => "100"),
+                new[] { 1, 2, 3, 4, 5, 6 }, Array.ConvertAll(types, type => "M"), Array.ConvertAll(types, type => "IntSensorVal"), new string[6], new int[6]);
+            GearSensorBase gearSensor = new GearSensorBase(Manager, "Six Values");
+
+            gearSensor.MakeGearSensors(5);
+            gearSensor.ReceiveGearValues(new double[] { 1, 2, 3, 4, 5, 6 });
+
+            Assert.Equal(6, ValueOf("056_C1").sensorValue.Value);
         }
 
         [Fact]
