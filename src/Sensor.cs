@@ -447,7 +447,7 @@ namespace Lornevia.EquipmentManagement
                         }
                         else
                         {
-                            return;
+                            continue;
                         }
                     }
                     CreateSensorValue(index, shortCableChannel, offset, installationSide);

@@ -107,7 +107,7 @@ namespace Lornevia.EquipmentManagement
                 if (history != null)
                 {
                     history.Enqueue(value);
-                    if (history.Count >= m_iLibraryData.iSensorLibraryCommon.MaxQueueSize)
+                    if (history.Count > m_iLibraryData.iSensorLibraryCommon.MaxQueueSize)
                         history.Dequeue();
                     ((ParameterBase)history).SetAttribute("ElementCount", history.Count);
                 }
@@ -131,7 +131,7 @@ namespace Lornevia.EquipmentManagement
                 if (history != null)
                 {
                     history.Enqueue(value);
-                    if (history.Count >= m_iLibraryData.iSensorLibraryCommon.MaxQueueSize)
+                    if (history.Count > m_iLibraryData.iSensorLibraryCommon.MaxQueueSize)
                         history.Dequeue();
                     ((ParameterBase)history).SetAttribute("ElementCount", history.Count);
                 }
@@ -141,7 +141,7 @@ namespace Lornevia.EquipmentManagement
         public void SetFileTime(ulong time)
         {
             historyFileTime.Enqueue(time);
-            if (historyFileTime.Count >= m_iLibraryData.iSensorLibraryCommon.MaxQueueSize)
+            if (historyFileTime.Count > m_iLibraryData.iSensorLibraryCommon.MaxQueueSize)
                 historyFileTime.Dequeue();
             ((ParameterBase)historyFileTime).SetAttribute("ElementCount", historyFileTime.Count);
         }
