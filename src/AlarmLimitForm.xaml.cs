@@ -29,7 +29,7 @@ namespace Lornevia.EquipmentManagement
             set
             {
                 sensorValueList = value;
-                Notify("ListOfSensors");
+                Notify("SensorValueList");
             }
         }
         private string serverApplicationPrefix = "Local";
@@ -54,8 +54,6 @@ namespace Lornevia.EquipmentManagement
                 {
                     XmlStructuredStorage xmlStorage = XmlStructuredStorage.CreateFromString(xmlStringInput);
 
-                    int labelId = 0;
-                    string sensorName = "undefined";
                     sensorValueList.Clear();
 
                     XmlNode currNode = xmlStorage.CurrentNode;
@@ -64,6 +62,8 @@ namespace Lornevia.EquipmentManagement
                     //For each Sensor-node, read the stored lableId attribute and cast it to Int32:
                     foreach (XmlNode sensNode in nodeList)
                     {
+                        int labelId = 0;
+                        string sensorName = "undefined";
                         //Set labelId               
                         if (AttributeExcist(sensNode.Attributes, "LabelId"))
                         {
@@ -258,6 +258,7 @@ namespace Lornevia.EquipmentManagement
             }
             catch
             {
+                MsgLog.LogDebugMessage("AlarmLimitForm: Exception in LoadAlarmValuesFromXmlString");
             }
         }
 

@@ -366,6 +366,7 @@ namespace Lornevia.EquipmentManagement
             {
                 this.alarmLimitHiMax = value;
                 this.alarmLimitHiMaxIntVal = this.engUnit.InternalValue(value);
+                this.Notify("AlarmLimitHiMax");
             }
         }
 

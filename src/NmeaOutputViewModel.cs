@@ -73,12 +73,10 @@ namespace Lornevia.EquipmentManagement
                 if (value)
                 {
                     this.filterFlag.SetValue(this.filterFlag.GetValue() | NmeaFilterData);
-                    this.filterFlag.SetValue(this.filterFlag.GetValue() | NmeaFilterDefinition);
                 }
                 else
                 {
                     this.filterFlag.SetValue(this.filterFlag.GetValue() & ~NmeaFilterData);
-                    this.filterFlag.SetValue(this.filterFlag.GetValue() & ~NmeaFilterDefinition);
                 }
                 Notify("DataOutput");   //Notifies that DataOutput has changed, used from the view model to update the view
             }

@@ -463,9 +463,9 @@ namespace Lornevia.EquipmentManagement
                 if (extSensorVal != value || readableExtSensorVal == null)
                 {
                     extSensorVal = value;
-                    // While the readable list is empty, only the code is kept, the readable text
+                    // While either list is empty, only the code is kept, the readable text
                     // stays null, and the view is still notified.
-                    if (readableExtSensorValAlternatives.Count > 0)
+                    if (readableExtSensorValAlternatives.Count > 0 && extSensorValAlternatives.Count > 0)
                     {
                         int index = extSensorValAlternatives.IndexOf(extSensorVal);
                         if (index >= 0)
@@ -473,8 +473,7 @@ namespace Lornevia.EquipmentManagement
                         else
                         {
                             // An unknown code falls back to the first pair. For example, code "X"
-                            // with codes ["A","B"] becomes "A" together with its text. This needs
-                            // a non-empty code list whenever the readable list is non-empty.
+                            // with codes ["A","B"] becomes "A" together with its text.
                             index = 0;
                             readableExtSensorVal = readableExtSensorValAlternatives[index];
                             extSensorVal = extSensorValAlternatives[0];
