@@ -19,12 +19,12 @@ namespace Lornevia.EquipmentManagement
         private double count;
         private IFishingGearMgr iFishingGearMgr;
         private PISimulationType simulationLevel;
-        private FishingGearMgr FishingGearMgr;
-        public PISimulation(FishingGearMgr FishingGearMgr)
+        private FishingGearMgr fishingGearMgr;
+        public PISimulation(FishingGearMgr fishingGearMgr)
         {
 
-            iFishingGearMgr = FishingGearMgr;
-            this.FishingGearMgr = FishingGearMgr;
+            iFishingGearMgr = fishingGearMgr;
+            this.fishingGearMgr = fishingGearMgr;
             workerThread = new Thread(new ThreadStart(BackgroundWorkerThread));
             workerThread.Name = "BackgroundWorkerThread";
             workerThread.Priority = ThreadPriority.BelowNormal;
@@ -146,11 +146,11 @@ namespace Lornevia.EquipmentManagement
                     if (terminateThread.WaitOne(2000, false)) return;
                     if (this.simulationLevel != PISimulationType.NoSimulation)
                     {
-                        lock (this.FishingGearMgr.sensorDictionarySorted.Values)
+                        lock (this.fishingGearMgr.sensorDictionarySorted.Values)
                         {
-                            if (!this.FishingGearMgr.ignoreNMEATlg)
+                            if (!this.fishingGearMgr.ignoreNMEATlg)
                             {
-                                foreach (Sensor sensor in this.FishingGearMgr.sensorDictionarySorted.Values)
+                                foreach (Sensor sensor in this.fishingGearMgr.sensorDictionarySorted.Values)
                                 {
                                     SortedDictionary<string, SensorValueBase> listSensorValue = sensor.sensorValueDictionarySorted;
                                     foreach (SensorValueBase sensorValue in listSensorValue.Values)
@@ -159,44 +159,44 @@ namespace Lornevia.EquipmentManagement
                                         if (sensorValue.sensorType.Value.StartsWith("*"))
                                             continue;
                                         sensorValue.iValueSimulator.Tick();
-                                        object[] office = new object[17];
-                                        DateTime windows = DateTime.Now;
-                                        String time = windows.Hour.ToString("D2") + windows.Minute.ToString("D2") + windows.Second.ToString("D2");
-                                        String date = windows.Day.ToString("D2") + windows.Month.ToString("D2") + windows.Year.ToString().Substring(2, 2);
-                                        office[0] = time;
-                                        office[1] = date;
-                                        office[2] = sensorValue.sensorType.Value;
-                                        office[3] = sensorValue.iValueSimulator.Unit;
-                                        office[4] = sensor.sensorNumber.Value;
-                                        office[5] = sensorValue.measurementNo.Value;
-                                        office[6] = sensorValue.channel.Value;
-                                        office[7] = (double)sensorValue.iValueSimulator.SensorValue;
-                                        office[8] = (double)sensorValue.iValueSimulator.SensorRate;
-                                        office[9] = sensorValue.iValueSimulator.Quality;
-                                        office[10] = 0;
-                                        office[11] = 160;
-                                        office[12] = 100;
-                                        office[13] = 20;
-                                        office[14] = 1;
-                                        office[15] = 0;
-                                        office[16] =
+                                        object[] sensorDatagram = new object[17];
+                                        DateTime now = DateTime.Now;
+                                        String time = now.Hour.ToString("D2") + now.Minute.ToString("D2") + now.Second.ToString("D2");
+                                        String date = now.Day.ToString("D2") + now.Month.ToString("D2") + now.Year.ToString().Substring(2, 2);
+                                        sensorDatagram[0] = time;
+                                        sensorDatagram[1] = date;
+                                        sensorDatagram[2] = sensorValue.sensorType.Value;
+                                        sensorDatagram[3] = sensorValue.iValueSimulator.Unit;
+                                        sensorDatagram[4] = sensor.sensorNumber.Value;
+                                        sensorDatagram[5] = sensorValue.measurementNo.Value;
+                                        sensorDatagram[6] = sensorValue.channel.Value;
+                                        sensorDatagram[7] = (double)sensorValue.iValueSimulator.SensorValue;
+                                        sensorDatagram[8] = (double)sensorValue.iValueSimulator.SensorRate;
+                                        sensorDatagram[9] = sensorValue.iValueSimulator.Quality;
+                                        sensorDatagram[10] = 0;
+                                        sensorDatagram[11] = 160;
+                                        sensorDatagram[12] = 100;
+                                        sensorDatagram[13] = 20;
+                                        sensorDatagram[14] = 1;
+                                        sensorDatagram[15] = 0;
+                                        sensorDatagram[16] =
                                             "$PSIMP,D1,,," +
-                                            Convert.ToString(office[2]) + "," +
-                                            Convert.ToString(office[3]) + "," +
-                                            Convert.ToString(office[4]) + "," +
-                                            Convert.ToString(office[5]) + "," +
-                                            Convert.ToString(office[6]) + "," +
-                                            Convert.ToDouble(office[7]).ToString("F1").Replace(",",".") + "," +
-                                            Convert.ToDouble(office[8]).ToString("F1").Replace(",", ".") + "," +
-                                            Convert.ToString(office[9]) + "," +
-                                            Convert.ToString(office[10]) + "," +
-                                            Convert.ToString(office[11]) + "," +
-                                            Convert.ToString(office[12]) + "," +
-                                            Convert.ToString(office[13]) + "," +
-                                            Convert.ToString(office[14]) + "," +
-                                            Convert.ToString(office[15]) + "*E2";
+                                            Convert.ToString(sensorDatagram[2]) + "," +
+                                            Convert.ToString(sensorDatagram[3]) + "," +
+                                            Convert.ToString(sensorDatagram[4]) + "," +
+                                            Convert.ToString(sensorDatagram[5]) + "," +
+                                            Convert.ToString(sensorDatagram[6]) + "," +
+                                            Convert.ToDouble(sensorDatagram[7]).ToString("F1").Replace(",",".") + "," +
+                                            Convert.ToDouble(sensorDatagram[8]).ToString("F1").Replace(",", ".") + "," +
+                                            Convert.ToString(sensorDatagram[9]) + "," +
+                                            Convert.ToString(sensorDatagram[10]) + "," +
+                                            Convert.ToString(sensorDatagram[11]) + "," +
+                                            Convert.ToString(sensorDatagram[12]) + "," +
+                                            Convert.ToString(sensorDatagram[13]) + "," +
+                                            Convert.ToString(sensorDatagram[14]) + "," +
+                                            Convert.ToString(sensorDatagram[15]) + "*E2";
 
-                                        object EPIData = office;
+                                        object EPIData = sensorDatagram;
                                         iFishingGearMgr.DataReceived(ref EPIData, 0);
                                     }
                                 }
@@ -271,85 +271,85 @@ namespace Lornevia.EquipmentManagement
         }
         private void SendTwinSpread_HeigthDepth_Data()
         {
-            object[] office = new object[17];
-            DateTime windows = DateTime.Now;
-            String time = windows.Hour.ToString("D2") + windows.Minute.ToString("D2") + windows.Second.ToString("D2");
-            String date = windows.Day.ToString("D2") + windows.Month.ToString("D2") + windows.Year.ToString().Substring(2, 2);
-            office[0] = time;
-            office[1] = date;
-            office[2] = "S1";
-            office[3] = "M";
-            office[4] = (int)1;
-            office[5] = (int)1;
-            office[6] = (int)1;
-            office[7] = (double)(count % 100 * 0.5);
-            office[8] = (double)(count % 100 * 0.2);
-            office[9] = 22;
-            office[10] = 0;
-            office[11] = 160;
-            office[12] = 100;
-            office[13] = 20;
-            office[14] = 1;
-            office[15] = 0;
-            object EPIData = office;
+            object[] sensorDatagram = new object[17];
+            DateTime now = DateTime.Now;
+            String time = now.Hour.ToString("D2") + now.Minute.ToString("D2") + now.Second.ToString("D2");
+            String date = now.Day.ToString("D2") + now.Month.ToString("D2") + now.Year.ToString().Substring(2, 2);
+            sensorDatagram[0] = time;
+            sensorDatagram[1] = date;
+            sensorDatagram[2] = "S1";
+            sensorDatagram[3] = "M";
+            sensorDatagram[4] = (int)1;
+            sensorDatagram[5] = (int)1;
+            sensorDatagram[6] = (int)1;
+            sensorDatagram[7] = (double)(count % 100 * 0.5);
+            sensorDatagram[8] = (double)(count % 100 * 0.2);
+            sensorDatagram[9] = 22;
+            sensorDatagram[10] = 0;
+            sensorDatagram[11] = 160;
+            sensorDatagram[12] = 100;
+            sensorDatagram[13] = 20;
+            sensorDatagram[14] = 1;
+            sensorDatagram[15] = 0;
+            object EPIData = sensorDatagram;
             iFishingGearMgr.DataReceived(ref EPIData, 0);
 
-            office[0] = time;
-            office[1] = date;
-            office[2] = "S1";
-            office[3] = "M";
-            office[4] = (int)1;
-            office[5] = (int)2;
-            office[6] = (int)10;
-            office[7] = (double)(count % 100 * 0.25);
-            office[8] = (double)(count % 100 * 0.1);
-            office[9] = 22;
-            office[10] = 0;
-            office[11] = 160;
-            office[12] = 100;
-            office[13] = 20;
-            office[14] = 1;
-            office[15] = 0;
+            sensorDatagram[0] = time;
+            sensorDatagram[1] = date;
+            sensorDatagram[2] = "S1";
+            sensorDatagram[3] = "M";
+            sensorDatagram[4] = (int)1;
+            sensorDatagram[5] = (int)2;
+            sensorDatagram[6] = (int)10;
+            sensorDatagram[7] = (double)(count % 100 * 0.25);
+            sensorDatagram[8] = (double)(count % 100 * 0.1);
+            sensorDatagram[9] = 22;
+            sensorDatagram[10] = 0;
+            sensorDatagram[11] = 160;
+            sensorDatagram[12] = 100;
+            sensorDatagram[13] = 20;
+            sensorDatagram[14] = 1;
+            sensorDatagram[15] = 0;
 
-            EPIData = office;
+            EPIData = sensorDatagram;
             iFishingGearMgr.DataReceived(ref EPIData, 0);
 
-            office[0] = "time";
-            office[1] = "date";
-            office[2] = "H1";
-            office[3] = "M";
-            office[4] = (int)2;
-            office[5] = (int)1;
-            office[6] = (int)2;
-            office[7] = (double)(count % 100 * 0.75);
-            office[8] = (double)(count % 100 * 0.3);
-            office[9] = 22;
-            office[10] = 0;
-            office[11] = 160;
-            office[12] = 100;
-            office[13] = 20;
-            office[14] = 1;
-            office[15] = 0;
-            EPIData = office;
+            sensorDatagram[0] = "time";
+            sensorDatagram[1] = "date";
+            sensorDatagram[2] = "H1";
+            sensorDatagram[3] = "M";
+            sensorDatagram[4] = (int)2;
+            sensorDatagram[5] = (int)1;
+            sensorDatagram[6] = (int)2;
+            sensorDatagram[7] = (double)(count % 100 * 0.75);
+            sensorDatagram[8] = (double)(count % 100 * 0.3);
+            sensorDatagram[9] = 22;
+            sensorDatagram[10] = 0;
+            sensorDatagram[11] = 160;
+            sensorDatagram[12] = 100;
+            sensorDatagram[13] = 20;
+            sensorDatagram[14] = 1;
+            sensorDatagram[15] = 0;
+            EPIData = sensorDatagram;
             iFishingGearMgr.DataReceived(ref EPIData, 0);
 
-            office[0] = "time";
-            office[1] = "date";
-            office[2] = "D1";
-            office[3] = "M";
-            office[4] = (int)2;
-            office[5] = (int)2;
-            office[6] = (int)15;
-            office[7] = (double)(count % 100 * 1);
-            office[8] = (double)(count % 100 * 0.4);
-            office[9] = 22;
-            office[10] = 0;
-            office[11] = 160;
-            office[12] = 100;
-            office[13] = 20;
-            office[14] = 1;
-            office[15] = 0;
-            EPIData = office;
+            sensorDatagram[0] = "time";
+            sensorDatagram[1] = "date";
+            sensorDatagram[2] = "D1";
+            sensorDatagram[3] = "M";
+            sensorDatagram[4] = (int)2;
+            sensorDatagram[5] = (int)2;
+            sensorDatagram[6] = (int)15;
+            sensorDatagram[7] = (double)(count % 100 * 1);
+            sensorDatagram[8] = (double)(count % 100 * 0.4);
+            sensorDatagram[9] = 22;
+            sensorDatagram[10] = 0;
+            sensorDatagram[11] = 160;
+            sensorDatagram[12] = 100;
+            sensorDatagram[13] = 20;
+            sensorDatagram[14] = 1;
+            sensorDatagram[15] = 0;
+            EPIData = sensorDatagram;
             iFishingGearMgr.DataReceived(ref EPIData, 0);
 
         }
@@ -395,47 +395,47 @@ namespace Lornevia.EquipmentManagement
         private void SendGeometry_Data()
         {
 
-            object[] office = new object[17];
-            DateTime windows = DateTime.Now;
-            String time = windows.Hour.ToString("D2") + windows.Minute.ToString("D2") + windows.Second.ToString("D2");
-            String date = windows.Day.ToString("D2") + windows.Month.ToString("D2") + windows.Year.ToString().Substring(2, 2);
-            office[0] = time;
-            office[1] = date;
-            office[2] = "X1";
-            office[3] = "M";
-            office[4] = (int)1;
-            office[5] = (int)1;
-            office[6] = (int)5;
-            office[7] = (double)(count % 100 * 0.5);
-            office[8] = (double)(count % 100 * 0.2);
-            office[9] = 22;
-            office[10] = 0;
-            office[11] = 160;
-            office[12] = 100;
-            office[13] = 20;
-            office[14] = 1;
-            office[15] = 0;
-            object EPIData = office;
+            object[] sensorDatagram = new object[17];
+            DateTime now = DateTime.Now;
+            String time = now.Hour.ToString("D2") + now.Minute.ToString("D2") + now.Second.ToString("D2");
+            String date = now.Day.ToString("D2") + now.Month.ToString("D2") + now.Year.ToString().Substring(2, 2);
+            sensorDatagram[0] = time;
+            sensorDatagram[1] = date;
+            sensorDatagram[2] = "X1";
+            sensorDatagram[3] = "M";
+            sensorDatagram[4] = (int)1;
+            sensorDatagram[5] = (int)1;
+            sensorDatagram[6] = (int)5;
+            sensorDatagram[7] = (double)(count % 100 * 0.5);
+            sensorDatagram[8] = (double)(count % 100 * 0.2);
+            sensorDatagram[9] = 22;
+            sensorDatagram[10] = 0;
+            sensorDatagram[11] = 160;
+            sensorDatagram[12] = 100;
+            sensorDatagram[13] = 20;
+            sensorDatagram[14] = 1;
+            sensorDatagram[15] = 0;
+            object EPIData = sensorDatagram;
             iFishingGearMgr.DataReceived(ref EPIData, 0);
 
-            office[0] = time;
-            office[1] = date;
-            office[2] = "X1";
-            office[3] = "M";
-            office[4] = (int)1;
-            office[5] = (int)2;
-            office[6] = 6;
-            office[7] = (double)(count % 100 * 0.25);
-            office[8] = (double)(count % 100 * 0.1);
-            office[9] = 22;
-            office[10] = 0;
-            office[11] = 160;
-            office[12] = 100;
-            office[13] = 20;
-            office[14] = 1;
-            office[15] = 0;
+            sensorDatagram[0] = time;
+            sensorDatagram[1] = date;
+            sensorDatagram[2] = "X1";
+            sensorDatagram[3] = "M";
+            sensorDatagram[4] = (int)1;
+            sensorDatagram[5] = (int)2;
+            sensorDatagram[6] = 6;
+            sensorDatagram[7] = (double)(count % 100 * 0.25);
+            sensorDatagram[8] = (double)(count % 100 * 0.1);
+            sensorDatagram[9] = 22;
+            sensorDatagram[10] = 0;
+            sensorDatagram[11] = 160;
+            sensorDatagram[12] = 100;
+            sensorDatagram[13] = 20;
+            sensorDatagram[14] = 1;
+            sensorDatagram[15] = 0;
 
-            EPIData = office;
+            EPIData = sensorDatagram;
             iFishingGearMgr.DataReceived(ref EPIData, 0);
 
         }
@@ -506,67 +506,67 @@ namespace Lornevia.EquipmentManagement
         private void SendVertical_Geometry_Data1()
         {
 
-            object[] office = new object[17];
-            DateTime windows = DateTime.Now;
-            String time = windows.Hour.ToString("D2") + windows.Minute.ToString("D2") + windows.Second.ToString("D2");
-            String date = windows.Day.ToString("D2") + windows.Month.ToString("D2") + windows.Year.ToString().Substring(2, 2);
-            office[0] = time;
-            office[1] = date;
-            office[2] = "S1";
-            office[3] = "M";
-            office[4] = (int)1;
-            office[5] = (int)1;
-            office[6] = (int)2;
-            office[7] = (double)(count % 100 * 0.5);
-            office[8] = (double)(count % 100 * 0.2);
-            office[9] = 22;
-            office[10] = 0;
-            office[11] = 160;
-            office[12] = 100; ;
-            office[13] = 20;
-            office[14] = 1;
-            office[15] = 0;
-            object EPIData = office;
+            object[] sensorDatagram = new object[17];
+            DateTime now = DateTime.Now;
+            String time = now.Hour.ToString("D2") + now.Minute.ToString("D2") + now.Second.ToString("D2");
+            String date = now.Day.ToString("D2") + now.Month.ToString("D2") + now.Year.ToString().Substring(2, 2);
+            sensorDatagram[0] = time;
+            sensorDatagram[1] = date;
+            sensorDatagram[2] = "S1";
+            sensorDatagram[3] = "M";
+            sensorDatagram[4] = (int)1;
+            sensorDatagram[5] = (int)1;
+            sensorDatagram[6] = (int)2;
+            sensorDatagram[7] = (double)(count % 100 * 0.5);
+            sensorDatagram[8] = (double)(count % 100 * 0.2);
+            sensorDatagram[9] = 22;
+            sensorDatagram[10] = 0;
+            sensorDatagram[11] = 160;
+            sensorDatagram[12] = 100; ;
+            sensorDatagram[13] = 20;
+            sensorDatagram[14] = 1;
+            sensorDatagram[15] = 0;
+            object EPIData = sensorDatagram;
             iFishingGearMgr.DataReceived(ref EPIData, 0);
 
-            office[0] = time;
-            office[1] = date;
-            office[2] = "D1";
-            office[3] = "M";
-            office[4] = (int)1;
-            office[5] = (int)2;
-            office[6] = (int)10;
-            office[7] = (double)(count % 100 * 0.25);
-            office[8] = (double)(count % 100 * 0.1);
-            office[9] = 22;
-            office[10] = 0;
-            office[11] = 160;
-            office[12] = 100;
-            office[13] = 20;
-            office[14] = 1;
-            office[15] = 0;
+            sensorDatagram[0] = time;
+            sensorDatagram[1] = date;
+            sensorDatagram[2] = "D1";
+            sensorDatagram[3] = "M";
+            sensorDatagram[4] = (int)1;
+            sensorDatagram[5] = (int)2;
+            sensorDatagram[6] = (int)10;
+            sensorDatagram[7] = (double)(count % 100 * 0.25);
+            sensorDatagram[8] = (double)(count % 100 * 0.1);
+            sensorDatagram[9] = 22;
+            sensorDatagram[10] = 0;
+            sensorDatagram[11] = 160;
+            sensorDatagram[12] = 100;
+            sensorDatagram[13] = 20;
+            sensorDatagram[14] = 1;
+            sensorDatagram[15] = 0;
 
-            EPIData = office;
+            EPIData = sensorDatagram;
             iFishingGearMgr.DataReceived(ref EPIData, 0);
 
-            office[0] = "time";
-            office[1] = "date";
-            office[2] = "D1";
-            office[3] = "M";
-            office[4] = (int)2;
-            office[5] = (int)1;
-            office[6] = (int)3;
-            office[7] = (double)(count % 100 * 0.75);
-            office[8] = (double)(count % 100 * 0.3);
-            office[9] = 22;
-            office[10] = 0;
-            office[11] = 160;
-            office[12] = 100;
-            office[13] = 20;
-            office[14] = 1;
-            office[15] = 0;
+            sensorDatagram[0] = "time";
+            sensorDatagram[1] = "date";
+            sensorDatagram[2] = "D1";
+            sensorDatagram[3] = "M";
+            sensorDatagram[4] = (int)2;
+            sensorDatagram[5] = (int)1;
+            sensorDatagram[6] = (int)3;
+            sensorDatagram[7] = (double)(count % 100 * 0.75);
+            sensorDatagram[8] = (double)(count % 100 * 0.3);
+            sensorDatagram[9] = 22;
+            sensorDatagram[10] = 0;
+            sensorDatagram[11] = 160;
+            sensorDatagram[12] = 100;
+            sensorDatagram[13] = 20;
+            sensorDatagram[14] = 1;
+            sensorDatagram[15] = 0;
 
-            EPIData = office;
+            EPIData = sensorDatagram;
             iFishingGearMgr.DataReceived(ref EPIData, 0);
         }
 
@@ -662,67 +662,67 @@ namespace Lornevia.EquipmentManagement
         private void SendVertical_Geometry_Data2()
         {
 
-            object[] office = new object[17];
-            DateTime windows = DateTime.Now;
-            String time = windows.Hour.ToString("D2") + windows.Minute.ToString("D2") + windows.Second.ToString("D2");
-            String date = windows.Day.ToString("D2") + windows.Month.ToString("D2") + windows.Year.ToString().Substring(2, 2);
-            office[0] = time;
-            office[1] = date;
-            office[2] = "S1";
-            office[3] = "M";
-            office[4] = (int)1;
-            office[5] = (int)1;
-            office[6] = (int)2;
-            office[7] = (double)(count % 100 * 0.5);
-            office[8] = (double)(count % 100 * 0.2);
-            office[9] = 22;
-            office[10] = 0;
-            office[11] = 160;
-            office[12] = 100; ;
-            office[13] = 20;
-            office[14] = 1;
-            office[15] = 0;
-            object EPIData = office;
+            object[] sensorDatagram = new object[17];
+            DateTime now = DateTime.Now;
+            String time = now.Hour.ToString("D2") + now.Minute.ToString("D2") + now.Second.ToString("D2");
+            String date = now.Day.ToString("D2") + now.Month.ToString("D2") + now.Year.ToString().Substring(2, 2);
+            sensorDatagram[0] = time;
+            sensorDatagram[1] = date;
+            sensorDatagram[2] = "S1";
+            sensorDatagram[3] = "M";
+            sensorDatagram[4] = (int)1;
+            sensorDatagram[5] = (int)1;
+            sensorDatagram[6] = (int)2;
+            sensorDatagram[7] = (double)(count % 100 * 0.5);
+            sensorDatagram[8] = (double)(count % 100 * 0.2);
+            sensorDatagram[9] = 22;
+            sensorDatagram[10] = 0;
+            sensorDatagram[11] = 160;
+            sensorDatagram[12] = 100; ;
+            sensorDatagram[13] = 20;
+            sensorDatagram[14] = 1;
+            sensorDatagram[15] = 0;
+            object EPIData = sensorDatagram;
             iFishingGearMgr.DataReceived(ref EPIData, 0);
 
-            office[0] = time;
-            office[1] = date;
-            office[2] = "D1";
-            office[3] = "M";
-            office[4] = (int)2;
-            office[5] = (int)1;
-            office[6] = (int)3;
-            office[7] = (double)(count % 100 * 0.25);
-            office[8] = (double)(count % 100 * 0.1);
-            office[9] = 22;
-            office[10] = 0;
-            office[11] = 160;
-            office[12] = 100;
-            office[13] = 20;
-            office[14] = 1;
-            office[15] = 0;
+            sensorDatagram[0] = time;
+            sensorDatagram[1] = date;
+            sensorDatagram[2] = "D1";
+            sensorDatagram[3] = "M";
+            sensorDatagram[4] = (int)2;
+            sensorDatagram[5] = (int)1;
+            sensorDatagram[6] = (int)3;
+            sensorDatagram[7] = (double)(count % 100 * 0.25);
+            sensorDatagram[8] = (double)(count % 100 * 0.1);
+            sensorDatagram[9] = 22;
+            sensorDatagram[10] = 0;
+            sensorDatagram[11] = 160;
+            sensorDatagram[12] = 100;
+            sensorDatagram[13] = 20;
+            sensorDatagram[14] = 1;
+            sensorDatagram[15] = 0;
 
-            EPIData = office;
+            EPIData = sensorDatagram;
             iFishingGearMgr.DataReceived(ref EPIData, 0);
 
-            office[0] = "time";
-            office[1] = "date";
-            office[2] = "D1";
-            office[3] = "M";
-            office[4] = (int)3;
-            office[5] = (int)1;
-            office[6] = (int)4;
-            office[7] = (double)(count % 100 * 0.75);
-            office[8] = (double)(count % 100 * 0.3);
-            office[9] = 22;
-            office[10] = 0;
-            office[11] = 160;
-            office[12] = 100;
-            office[13] = 20;
-            office[14] = 1;
-            office[15] = 0;
+            sensorDatagram[0] = "time";
+            sensorDatagram[1] = "date";
+            sensorDatagram[2] = "D1";
+            sensorDatagram[3] = "M";
+            sensorDatagram[4] = (int)3;
+            sensorDatagram[5] = (int)1;
+            sensorDatagram[6] = (int)4;
+            sensorDatagram[7] = (double)(count % 100 * 0.75);
+            sensorDatagram[8] = (double)(count % 100 * 0.3);
+            sensorDatagram[9] = 22;
+            sensorDatagram[10] = 0;
+            sensorDatagram[11] = 160;
+            sensorDatagram[12] = 100;
+            sensorDatagram[13] = 20;
+            sensorDatagram[14] = 1;
+            sensorDatagram[15] = 0;
 
-            EPIData = office;
+            EPIData = sensorDatagram;
             iFishingGearMgr.DataReceived(ref EPIData, 0);
         }
 
