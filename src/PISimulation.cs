@@ -170,8 +170,8 @@ namespace Lornevia.EquipmentManagement
                                         sensorDatagram[4] = sensor.sensorNumber.Value;
                                         sensorDatagram[5] = sensorValue.measurementNo.Value;
                                         sensorDatagram[6] = sensorValue.channel.Value;
-                                        sensorDatagram[7] = (double)sensorValue.iValueSimulator.SensorValue;
-                                        sensorDatagram[8] = (double)sensorValue.iValueSimulator.SensorRate;
+                                        sensorDatagram[7] = sensorValue.iValueSimulator.SensorValue;
+                                        sensorDatagram[8] = sensorValue.iValueSimulator.SensorRate;
                                         sensorDatagram[9] = sensorValue.iValueSimulator.Quality;
                                         sensorDatagram[10] = 0;
                                         sensorDatagram[11] = 160;
@@ -279,11 +279,11 @@ namespace Lornevia.EquipmentManagement
             sensorDatagram[1] = date;
             sensorDatagram[2] = "S1";
             sensorDatagram[3] = "M";
-            sensorDatagram[4] = (int)1;
-            sensorDatagram[5] = (int)1;
-            sensorDatagram[6] = (int)1;
-            sensorDatagram[7] = (double)(count % 100 * 0.5);
-            sensorDatagram[8] = (double)(count % 100 * 0.2);
+            sensorDatagram[4] = 1;
+            sensorDatagram[5] = 1;
+            sensorDatagram[6] = 1;
+            sensorDatagram[7] = count % 100 * 0.5;
+            sensorDatagram[8] = count % 100 * 0.2;
             sensorDatagram[9] = 22;
             sensorDatagram[10] = 0;
             sensorDatagram[11] = 160;
@@ -298,11 +298,11 @@ namespace Lornevia.EquipmentManagement
             sensorDatagram[1] = date;
             sensorDatagram[2] = "S1";
             sensorDatagram[3] = "M";
-            sensorDatagram[4] = (int)1;
-            sensorDatagram[5] = (int)2;
-            sensorDatagram[6] = (int)10;
-            sensorDatagram[7] = (double)(count % 100 * 0.25);
-            sensorDatagram[8] = (double)(count % 100 * 0.1);
+            sensorDatagram[4] = 1;
+            sensorDatagram[5] = 2;
+            sensorDatagram[6] = 10;
+            sensorDatagram[7] = count % 100 * 0.25;
+            sensorDatagram[8] = count % 100 * 0.1;
             sensorDatagram[9] = 22;
             sensorDatagram[10] = 0;
             sensorDatagram[11] = 160;
@@ -318,11 +318,11 @@ namespace Lornevia.EquipmentManagement
             sensorDatagram[1] = "date";
             sensorDatagram[2] = "H1";
             sensorDatagram[3] = "M";
-            sensorDatagram[4] = (int)2;
-            sensorDatagram[5] = (int)1;
-            sensorDatagram[6] = (int)2;
-            sensorDatagram[7] = (double)(count % 100 * 0.75);
-            sensorDatagram[8] = (double)(count % 100 * 0.3);
+            sensorDatagram[4] = 2;
+            sensorDatagram[5] = 1;
+            sensorDatagram[6] = 2;
+            sensorDatagram[7] = count % 100 * 0.75;
+            sensorDatagram[8] = count % 100 * 0.3;
             sensorDatagram[9] = 22;
             sensorDatagram[10] = 0;
             sensorDatagram[11] = 160;
@@ -337,11 +337,11 @@ namespace Lornevia.EquipmentManagement
             sensorDatagram[1] = "date";
             sensorDatagram[2] = "D1";
             sensorDatagram[3] = "M";
-            sensorDatagram[4] = (int)2;
-            sensorDatagram[5] = (int)2;
-            sensorDatagram[6] = (int)15;
-            sensorDatagram[7] = (double)(count % 100 * 1);
-            sensorDatagram[8] = (double)(count % 100 * 0.4);
+            sensorDatagram[4] = 2;
+            sensorDatagram[5] = 2;
+            sensorDatagram[6] = 15;
+            sensorDatagram[7] = count % 100 * 1;
+            sensorDatagram[8] = count % 100 * 0.4;
             sensorDatagram[9] = 22;
             sensorDatagram[10] = 0;
             sensorDatagram[11] = 160;
@@ -403,11 +403,11 @@ namespace Lornevia.EquipmentManagement
             sensorDatagram[1] = date;
             sensorDatagram[2] = "X1";
             sensorDatagram[3] = "M";
-            sensorDatagram[4] = (int)1;
-            sensorDatagram[5] = (int)1;
-            sensorDatagram[6] = (int)5;
-            sensorDatagram[7] = (double)(count % 100 * 0.5);
-            sensorDatagram[8] = (double)(count % 100 * 0.2);
+            sensorDatagram[4] = 1;
+            sensorDatagram[5] = 1;
+            sensorDatagram[6] = 5;
+            sensorDatagram[7] = count % 100 * 0.5;
+            sensorDatagram[8] = count % 100 * 0.2;
             sensorDatagram[9] = 22;
             sensorDatagram[10] = 0;
             sensorDatagram[11] = 160;
@@ -422,11 +422,11 @@ namespace Lornevia.EquipmentManagement
             sensorDatagram[1] = date;
             sensorDatagram[2] = "X1";
             sensorDatagram[3] = "M";
-            sensorDatagram[4] = (int)1;
-            sensorDatagram[5] = (int)2;
+            sensorDatagram[4] = 1;
+            sensorDatagram[5] = 2;
             sensorDatagram[6] = 6;
-            sensorDatagram[7] = (double)(count % 100 * 0.25);
-            sensorDatagram[8] = (double)(count % 100 * 0.1);
+            sensorDatagram[7] = count % 100 * 0.25;
+            sensorDatagram[8] = count % 100 * 0.1;
             sensorDatagram[9] = 22;
             sensorDatagram[10] = 0;
             sensorDatagram[11] = 160;
@@ -514,15 +514,15 @@ namespace Lornevia.EquipmentManagement
             sensorDatagram[1] = date;
             sensorDatagram[2] = "S1";
             sensorDatagram[3] = "M";
-            sensorDatagram[4] = (int)1;
-            sensorDatagram[5] = (int)1;
-            sensorDatagram[6] = (int)2;
-            sensorDatagram[7] = (double)(count % 100 * 0.5);
-            sensorDatagram[8] = (double)(count % 100 * 0.2);
+            sensorDatagram[4] = 1;
+            sensorDatagram[5] = 1;
+            sensorDatagram[6] = 2;
+            sensorDatagram[7] = count % 100 * 0.5;
+            sensorDatagram[8] = count % 100 * 0.2;
             sensorDatagram[9] = 22;
             sensorDatagram[10] = 0;
             sensorDatagram[11] = 160;
-            sensorDatagram[12] = 100; ;
+            sensorDatagram[12] = 100;
             sensorDatagram[13] = 20;
             sensorDatagram[14] = 1;
             sensorDatagram[15] = 0;
@@ -533,11 +533,11 @@ namespace Lornevia.EquipmentManagement
             sensorDatagram[1] = date;
             sensorDatagram[2] = "D1";
             sensorDatagram[3] = "M";
-            sensorDatagram[4] = (int)1;
-            sensorDatagram[5] = (int)2;
-            sensorDatagram[6] = (int)10;
-            sensorDatagram[7] = (double)(count % 100 * 0.25);
-            sensorDatagram[8] = (double)(count % 100 * 0.1);
+            sensorDatagram[4] = 1;
+            sensorDatagram[5] = 2;
+            sensorDatagram[6] = 10;
+            sensorDatagram[7] = count % 100 * 0.25;
+            sensorDatagram[8] = count % 100 * 0.1;
             sensorDatagram[9] = 22;
             sensorDatagram[10] = 0;
             sensorDatagram[11] = 160;
@@ -553,11 +553,11 @@ namespace Lornevia.EquipmentManagement
             sensorDatagram[1] = "date";
             sensorDatagram[2] = "D1";
             sensorDatagram[3] = "M";
-            sensorDatagram[4] = (int)2;
-            sensorDatagram[5] = (int)1;
-            sensorDatagram[6] = (int)3;
-            sensorDatagram[7] = (double)(count % 100 * 0.75);
-            sensorDatagram[8] = (double)(count % 100 * 0.3);
+            sensorDatagram[4] = 2;
+            sensorDatagram[5] = 1;
+            sensorDatagram[6] = 3;
+            sensorDatagram[7] = count % 100 * 0.75;
+            sensorDatagram[8] = count % 100 * 0.3;
             sensorDatagram[9] = 22;
             sensorDatagram[10] = 0;
             sensorDatagram[11] = 160;
@@ -670,15 +670,15 @@ namespace Lornevia.EquipmentManagement
             sensorDatagram[1] = date;
             sensorDatagram[2] = "S1";
             sensorDatagram[3] = "M";
-            sensorDatagram[4] = (int)1;
-            sensorDatagram[5] = (int)1;
-            sensorDatagram[6] = (int)2;
-            sensorDatagram[7] = (double)(count % 100 * 0.5);
-            sensorDatagram[8] = (double)(count % 100 * 0.2);
+            sensorDatagram[4] = 1;
+            sensorDatagram[5] = 1;
+            sensorDatagram[6] = 2;
+            sensorDatagram[7] = count % 100 * 0.5;
+            sensorDatagram[8] = count % 100 * 0.2;
             sensorDatagram[9] = 22;
             sensorDatagram[10] = 0;
             sensorDatagram[11] = 160;
-            sensorDatagram[12] = 100; ;
+            sensorDatagram[12] = 100;
             sensorDatagram[13] = 20;
             sensorDatagram[14] = 1;
             sensorDatagram[15] = 0;
@@ -689,11 +689,11 @@ namespace Lornevia.EquipmentManagement
             sensorDatagram[1] = date;
             sensorDatagram[2] = "D1";
             sensorDatagram[3] = "M";
-            sensorDatagram[4] = (int)2;
-            sensorDatagram[5] = (int)1;
-            sensorDatagram[6] = (int)3;
-            sensorDatagram[7] = (double)(count % 100 * 0.25);
-            sensorDatagram[8] = (double)(count % 100 * 0.1);
+            sensorDatagram[4] = 2;
+            sensorDatagram[5] = 1;
+            sensorDatagram[6] = 3;
+            sensorDatagram[7] = count % 100 * 0.25;
+            sensorDatagram[8] = count % 100 * 0.1;
             sensorDatagram[9] = 22;
             sensorDatagram[10] = 0;
             sensorDatagram[11] = 160;
@@ -709,11 +709,11 @@ namespace Lornevia.EquipmentManagement
             sensorDatagram[1] = "date";
             sensorDatagram[2] = "D1";
             sensorDatagram[3] = "M";
-            sensorDatagram[4] = (int)3;
-            sensorDatagram[5] = (int)1;
-            sensorDatagram[6] = (int)4;
-            sensorDatagram[7] = (double)(count % 100 * 0.75);
-            sensorDatagram[8] = (double)(count % 100 * 0.3);
+            sensorDatagram[4] = 3;
+            sensorDatagram[5] = 1;
+            sensorDatagram[6] = 4;
+            sensorDatagram[7] = count % 100 * 0.75;
+            sensorDatagram[8] = count % 100 * 0.3;
             sensorDatagram[9] = 22;
             sensorDatagram[10] = 0;
             sensorDatagram[11] = 160;
@@ -843,14 +843,14 @@ namespace Lornevia.EquipmentManagement
                 {
                     arr[2] = sensorValue.sensorType.Value;
                     arr[12] = sensorValue.channel.Value;
-                    arr[22] = (double)0.0;
+                    arr[22] = 0.0;
 
                 }
                 if (counter == 1)
                 {
                     arr[3] = sensorValue.sensorType.Value;
                     arr[13] = sensorValue.channel.Value;
-                    arr[23] = (double)0.0;
+                    arr[23] = 0.0;
                 }
                 counter++;
             }
@@ -1014,14 +1014,14 @@ namespace Lornevia.EquipmentManagement
                 {
                     arr[2] = sensorValue.sensorType.Value;
                     arr[12] = sensorValue.channel.Value;
-                    arr[22] = (double)0.0;
+                    arr[22] = 0.0;
 
                 }
                 if (counter == 1)
                 {
                     arr[3] = sensorValue.sensorType.Value;
                     arr[13] = sensorValue.channel.Value;
-                    arr[23] = (double)0.0;
+                    arr[23] = 0.0;
                 }
                 counter++;
             }
