@@ -134,21 +134,21 @@ namespace Lornevia.EquipmentManagement
 
         public void UpdateSensor(string sensorValueKey, object[] sensorDatagram)
         {
-                       SensorValueBase disrupterlSensorVar;
-            if (sensorValueDictionarySorted.TryGetValue(sensorValueKey, out disrupterlSensorVar) && disrupterlSensorVar.channel == Convert.ToInt32(sensorDatagram[6]))
+            SensorValueBase sensorValue;
+            if (sensorValueDictionarySorted.TryGetValue(sensorValueKey, out sensorValue) && sensorValue.channel == Convert.ToInt32(sensorDatagram[6]))
             {
-                if (disrupterlSensorVar != null)
+                if (sensorValue != null)
                 {
-                    if (disrupterlSensorVar.channel.Value == Convert.ToInt32(sensorDatagram[6]))
+                    if (sensorValue.channel.Value == Convert.ToInt32(sensorDatagram[6]))
                     {
-                        disrupterlSensorVar.UpdateSensorValue(sensorDatagram);
+                        sensorValue.UpdateSensorValue(sensorDatagram);
                         var timeBefore = DateTime.Now.ToFileTime();
                         var timeNow = timeBefore;
                         while (timeBefore == timeNow)   // make sure timeTemp time stamp differs from previous timestamps.
                         {
                             timeNow = DateTime.Now.ToFileTime();
                         }
-                        disrupterlSensorVar.sampleValueTime = (ulong)DateTime.Now.ToFileTime();
+                        sensorValue.sampleValueTime = (ulong)DateTime.Now.ToFileTime();
 
                         // derived values in use
                         if (derivedSensorValueList.Count > 0)
