@@ -304,24 +304,17 @@ namespace Lornevia.EquipmentManagement
 
                             string formula = iLibraryData.librarySensorDictionary[this.librarySensorTypesKey].Formula[index];
 
-                            switch (0)
+                            if (formula.Contains("-"))
                             {
-                                case 0:
-                                    if (formula.Contains("-"))
-                                    {
-                                        derivedSensorValueSensorValue = firstSensorValue.sensorValue - (double)secondSensorValue.sensorValue;
-                                        break;
-                                    }
-                                    else if (formula.Contains("+"))
-                                    {
-                                        derivedSensorValueSensorValue = firstSensorValue.sensorValue + (double)secondSensorValue.sensorValue;
-                                        break;
-                                    }
-                                    else
-                                    {
-                                        MsgLog.LogDebugMessage("FishingGearManager/Sensor: Unknown formula operator");
-                                        break;
-                                    }
+                                derivedSensorValueSensorValue = firstSensorValue.sensorValue - (double)secondSensorValue.sensorValue;
+                            }
+                            else if (formula.Contains("+"))
+                            {
+                                derivedSensorValueSensorValue = firstSensorValue.sensorValue + (double)secondSensorValue.sensorValue;
+                            }
+                            else
+                            {
+                                MsgLog.LogDebugMessage("FishingGearManager/Sensor: Unknown formula operator");
                             }
                         }
                         derivedSensorValue.SetValue(derivedSensorValue.sensorValue, derivedSensorValueSensorValue, derivedSensorValue.historyValues, derivedSensorValue.sampleTime);
