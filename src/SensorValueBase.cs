@@ -55,11 +55,9 @@ namespace Lornevia.EquipmentManagement
 
 
         #region Constructor
-        #region Constructor
         public SensorValueBase()
         {
         }
-        #endregion Constructor
         #endregion Constructor
 
         #region ParameterProviderComponentBase methods
@@ -149,28 +147,28 @@ namespace Lornevia.EquipmentManagement
         private ulong UpdateSampleTime(object[] sensorDatagram)
         {
             ulong sampleTime = 0;
-            string sensorTime = Convert.ToString(sensorDatagram[1]);
-            string sensorDate = Convert.ToString(sensorDatagram[0]);
-            if (sensorDate.Length != 6 || sensorTime.Length != 6)
+            string sensorDate = Convert.ToString(sensorDatagram[1]);
+            string sensorTime = Convert.ToString(sensorDatagram[0]);
+            if (sensorTime.Length != 6 || sensorDate.Length != 6)
             {
                 sampleTime = (ulong)DateTime.Now.ToFileTime();
             }
             else
             {
-                if (sensorDate.Length == 6 && sensorTime.Length == 6)
+                if (sensorTime.Length == 6 && sensorDate.Length == 6)
                 {
-                    int day = Convert.ToInt32(sensorTime.Substring(0, 2));
-                    int month = Convert.ToInt32(sensorTime.Substring(2, 2));
-                    int year = Convert.ToInt32(sensorTime.Substring(4, 2));
+                    int day = Convert.ToInt32(sensorDate.Substring(0, 2));
+                    int month = Convert.ToInt32(sensorDate.Substring(2, 2));
+                    int year = Convert.ToInt32(sensorDate.Substring(4, 2));
 
                     if (year > 50)
                         year += 1900;
                     else
                         year += 2000;
 
-                    int hour = Convert.ToInt32(sensorDate.Substring(0, 2));
-                    int minute = Convert.ToInt32(sensorDate.Substring(2, 2));
-                    int second = Convert.ToInt32(sensorDate.Substring(4, 2));
+                    int hour = Convert.ToInt32(sensorTime.Substring(0, 2));
+                    int minute = Convert.ToInt32(sensorTime.Substring(2, 2));
+                    int second = Convert.ToInt32(sensorTime.Substring(4, 2));
                     DateTime dateTimeSample = new DateTime(year, month, day, hour, minute, second);
                     sampleTime = (ulong)dateTimeSample.ToFileTime();
                 }
@@ -310,10 +308,10 @@ namespace Lornevia.EquipmentManagement
         /// <param name="qualityValue"></param>
         public void OnSensorValuesChanged(double sensorValue, int qualityValue)
         {
-            EventHandler<Lornevia.CommonAndInterfaces.TopsideApiDataTypes.FishingGear.SensorValuesChangedArgs> trawlDoorSpreadHandler = this.SensorValuesChanged;
-            if (trawlDoorSpreadHandler != null)
+            EventHandler<Lornevia.CommonAndInterfaces.TopsideApiDataTypes.FishingGear.SensorValuesChangedArgs> handlers = this.SensorValuesChanged;
+            if (handlers != null)
             {
-                trawlDoorSpreadHandler(this, new Lornevia.CommonAndInterfaces.TopsideApiDataTypes.FishingGear.SensorValuesChangedArgs("",this.ComponentName, sensorValue, qualityValue));
+                handlers(this, new Lornevia.CommonAndInterfaces.TopsideApiDataTypes.FishingGear.SensorValuesChangedArgs("",this.ComponentName, sensorValue, qualityValue));
             }
         }
 
