@@ -175,7 +175,7 @@ namespace Lornevia.EquipmentManagement
             if (unit == null)
                 return;
 
-            string unitTemp = Convert.ToString(unit.ToString());
+            string unitTemp = unit.ToString();
             string unitLower = unitTemp.ToLower();
 
             if (unitLower.StartsWith("") || unitLower.StartsWith(" ") || unitLower.StartsWith("m") || unitLower.StartsWith("c"))
@@ -230,10 +230,10 @@ namespace Lornevia.EquipmentManagement
 
         private void AlarmProcess(object[] sensorDatagram)
         {
-            double iMaxLimit = alarmSettings.AlarmLimitHi[sensorValueIndex];
-            double iMinLimit = alarmSettings.AlarmLimitLo[sensorValueIndex];
+            double maxLimit = alarmSettings.AlarmLimitHi[sensorValueIndex];
+            double minLimit = alarmSettings.AlarmLimitLo[sensorValueIndex];
 
-            if (iMaxLimit != iMinLimit)
+            if (maxLimit != minLimit)
             {
                 double sensorValueAnalog = Convert.ToDouble(sensorDatagram[7]);
                 int quality = Convert.ToInt32(sensorDatagram[9]);
@@ -241,7 +241,7 @@ namespace Lornevia.EquipmentManagement
                 switch(quality)
 	            {
                     case 22:
-                        if ((iMaxLimit < sensorValueAnalog) || (iMinLimit > sensorValueAnalog))
+                        if ((maxLimit < sensorValueAnalog) || (minLimit > sensorValueAnalog))
                         {
                             bool audio = (alarmSettings.AlarmAudio[sensorValueIndex] == 1) ? true : false;
                             bool message = (alarmSettings.AlarmMessage[sensorValueIndex] == 1) ? true : false;

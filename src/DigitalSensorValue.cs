@@ -192,7 +192,7 @@ namespace Lornevia.EquipmentManagement
             }
             SetSensorValueNewBase(sensorDatagram);
 
-            base.SetValue(this.stateTime, sensorDatagram[8], (IntQueueParameter)null, this.sampleTime);
+            base.SetValue(this.stateTime, sensorDatagram[8], null, this.sampleTime);
         }
 
         public override void SetAlarmNew(AlarmSettings alarmSettings)
