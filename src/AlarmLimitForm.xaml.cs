@@ -91,7 +91,7 @@ namespace Lornevia.EquipmentManagement
                         XmlNodeList sensValNodeList = sensNode.SelectNodes(EKText.SensorValueString);
                         if (sensValNodeList.Count > 0)
                         {
-                            int number = (int)0;
+                            int number = 0;
                             foreach (XmlNode currentSensValNode in sensValNodeList)
                             {
                                 number++;
@@ -99,12 +99,12 @@ namespace Lornevia.EquipmentManagement
                                 //Set default values
                                 string sensVal = "";
                                 string sensValUser = "";
-                                double alarmLimitHi = (double)10;
-                                double alarmLimitLo = (double)0;
-                                double maxLimitHi = (double)100;
-                                double maxLimitLo = (double)100;
-                                double minLimitLo = (double)0;
-                                double minLimitHi = (double)0;
+                                double alarmLimitHi = 10;
+                                double alarmLimitLo = 0;
+                                double maxLimitHi = 100;
+                                double maxLimitLo = 100;
+                                double minLimitLo = 0;
+                                double minLimitHi = 0;
                                 int alarmAudio = 0;
                                 int alarmMessage = 0;
                                 string measurementType = "IntSensorVal";
@@ -303,7 +303,6 @@ namespace Lornevia.EquipmentManagement
                     XmlNodeList nodeList = currNode.SelectNodes("Sensor");
                     foreach (XmlNode sensNode in nodeList)
                     {
-                        XmlAttributeCollection Attributs = sensNode.Attributes;
                         if (AttributeExcist(sensNode.Attributes, "LabelId"))
                         {
                             string labelId = "empty";
@@ -322,19 +321,18 @@ namespace Lornevia.EquipmentManagement
                                 foreach (XmlNode currentSensValNode in sensValNodeList)
                                 {
                                     //Set values
-                                    XmlAttributeCollection SensorValueAttributs = currentSensValNode.Attributes;
                                     if (AttributeExcist(currentSensValNode.Attributes, "SensorValueName"))
                                     {
-                                        string measUnit = "empty";
+                                        string sensorValueName = "empty";
                                         try
                                         {
-                                            measUnit = Convert.ToString(currentSensValNode.Attributes["SensorValueName"].InnerText);
+                                            sensorValueName = Convert.ToString(currentSensValNode.Attributes["SensorValueName"].InnerText);
                                         }
                                         catch
                                         {
 
                                         }
-                                        if (measUnit.Equals(iter.SensorValueName))
+                                        if (sensorValueName.Equals(iter.SensorValueName))
                                         {
                                             if (AttributeExcist(currentSensValNode.Attributes, EKText.AlarmLimitHiString))
                                             {
