@@ -328,7 +328,7 @@ namespace Lornevia.EquipmentManagement
         /// <summary>
         /// Set value for AlarmLimitHiMax internal value
         /// </summary>
-        private double alarmLimitHiMaxIntVal = (double)100f;
+        private double alarmLimitHiMaxIntVal = 100;
 
         /// <summary>
         /// convert to display AlarmLimitHiMax 
@@ -350,7 +350,7 @@ namespace Lornevia.EquipmentManagement
         /// <summary>
         /// Set value for AlarmLimitHiMax display
         /// </summary>
-        private double alarmLimitHiMax = (double)100f;
+        private double alarmLimitHiMax = 100;
 
         /// <summary>
         /// AlarmLimitHiMax local unit
@@ -467,7 +467,7 @@ namespace Lornevia.EquipmentManagement
         /// <summary>
         /// Alarm limit Lo Max Intenal value
         /// </summary>
-        private double alarmLimitLoMaxIntVal = (double)100f;
+        private double alarmLimitLoMaxIntVal = 100;
 
         /// <summary>
         /// Alarm limit Lo Max Intenal value convert to displ6ay value to update
@@ -489,7 +489,7 @@ namespace Lornevia.EquipmentManagement
         /// <summary>
         /// Set AlarmLimitLo local unit value as internal and update  
         /// </summary>
-        private double alarmLimitLoMax = (double)100f;
+        private double alarmLimitLoMax = 100;
 
         /// <summary>
         /// Alarm limit Lo Max
