@@ -21,11 +21,11 @@ namespace Lornevia.EquipmentManagement
         {
             if(this.windowManager != null)
             {
-                foreach(Sensor ss in sensorDictionarySorted.Values)
+                foreach(Sensor sensor in sensorDictionarySorted.Values)
                 {
-                    if(ss.sensorName == sensorName)
+                    if(sensor.sensorName == sensorName)
                     {
-                        string itemPath = EKText.FishingGearManagerString +"/"+ ss.SensorListName + "/" + ss.SensorKey + "/" + EKText.SensorValueString;
+                        string itemPath = EKText.FishingGearManagerString +"/"+ sensor.SensorListName + "/" + sensor.SensorKey + "/" + EKText.SensorValueString;
                         TopValueItem valueItem = new TopValueItem(sensorName, itemPath, TopValueItem.ValueType.Number, TopValueItem.UnitType.Degree, false);
                         if(topValueItems.ContainsKey(valueItem.ItemName))
                         {
