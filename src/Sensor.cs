@@ -244,9 +244,9 @@ namespace Lornevia.EquipmentManagement
 
                 foreach (SensorValueBase sensorValue in connectionSensorValueDictionarySorted.Values)
                 {
-                    string temp = connectionSensor.sensorNumber.Value.ToString("D02") + sensorValue.measurementNo.ToString() + "_" + (string)sensorValue.sensorType;
+                    string sensorValueKey = connectionSensor.sensorNumber.Value.ToString("D02") + sensorValue.measurementNo.ToString() + "_" + (string)sensorValue.sensorType;
 
-                    if (temp == connectionSensorValueID)
+                    if (sensorValueKey == connectionSensorValueID)
                     {
                         connectionSensorValue = sensorValue;
                         break;
